@@ -123,9 +123,8 @@ public static class Utci
     /// </summary>
     public static double VapourPressure(double airTempC, double relHumidityPct)
     {
-        // The Kelvin offset is 273.0; changing it shifts every vapour pressure and therefore every
-        // UTCI value.
-        double airTempK = airTempC + 273.0;
+        // The formula takes kelvin; at 0 °C it gives the saturation pressure of 0.6112 kPa.
+        double airTempK = airTempC + 273.15;
         double airTKPow2 = airTempK * airTempK;
         double airTKPow3 = airTKPow2 * airTempK;
         double airTKPow4 = airTKPow3 * airTempK;
