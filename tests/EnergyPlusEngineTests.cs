@@ -9,11 +9,7 @@ public class EnergyPlusEngineTests : IDisposable
     static readonly string StandIn = FindStandIn();
     readonly string _dir = Directory.CreateTempSubdirectory("ep").FullName;
 
-    public void Dispose()
-    {
-        ToolPaths.EnergyPlusExe = StandIn;
-        Directory.Delete(_dir, true);
-    }
+    public void Dispose() => Directory.Delete(_dir, true);
 
     static string FindStandIn()
     {
