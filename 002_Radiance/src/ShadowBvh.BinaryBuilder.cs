@@ -39,7 +39,8 @@ public sealed partial class ShadowBvh
             {
                 rightCount += binCount[split];
                 Grow(sweep, binBox.Slice(split * 6, 6));
-                rightCost[split] = rightCount == 0 ? 0 : BoxHalfArea(sweep) * rightCount;
+                // An empty right side is skipped below, so its cost is never read.
+                rightCost[split] = BoxHalfArea(sweep) * rightCount;
             }
 
             // Sweep from the left, pairing each left side with its right side.

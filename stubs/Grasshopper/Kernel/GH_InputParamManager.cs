@@ -10,29 +10,29 @@ namespace Grasshopper.Kernel
         public GH_Param this[int index] => _params[index];
 
         public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, params double[] defaults)
-            => Add(name, nickname, description, access, defaults.Cast<object>());
+            => Add(name, nickname, description, access, defaults.Cast<object>().ToArray());
 
         public int AddPlaneParameter(string name, string nickname, string description, GH_ParamAccess access, Rhino.Geometry.Plane @default)
-            => Add(name, nickname, description, access, new object[] { @default });
+            => Add(name, nickname, description, access, @default);
 
         public int AddMeshParameter(string name, string nickname, string description, GH_ParamAccess access)
-            => Add(name, nickname, description, access, Array.Empty<object>());
+            => Add(name, nickname, description, access);
 
         public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access)
-            => Add(name, nickname, description, access, Array.Empty<object>());
+            => Add(name, nickname, description, access);
 
         public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool @default)
-            => Add(name, nickname, description, access, new object[] { @default });
+            => Add(name, nickname, description, access, @default);
 
         public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access)
-            => Add(name, nickname, description, access, Array.Empty<object>());
+            => Add(name, nickname, description, access);
 
         public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string @default)
-            => Add(name, nickname, description, access, new object[] { @default });
+            => Add(name, nickname, description, access, @default);
 
-        private int Add(string name, string nickname, string description, GH_ParamAccess access, IEnumerable<object> defaults)
+        private int Add(string name, string nickname, string description, GH_ParamAccess access, params object[] defaults)
         {
-            _params.Add(new GH_Param(name, nickname, description, access, defaults.ToArray()));
+            _params.Add(new GH_Param(name, nickname, description, access, defaults));
             return _params.Count - 1;
         }
     }

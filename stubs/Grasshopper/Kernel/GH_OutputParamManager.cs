@@ -15,7 +15,7 @@ namespace Grasshopper.Kernel
 
         private int Add(string name, string nickname, string description, GH_ParamAccess access)
         {
-            _params.Add(new GH_Param(name, nickname, description, access, Array.Empty<object>()));
+            _params.Add(new GH_Param(name, nickname, description, access));
             return _params.Count - 1;
         }
     }

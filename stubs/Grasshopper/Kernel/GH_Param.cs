@@ -3,7 +3,7 @@ namespace Grasshopper.Kernel
 {
     public sealed class GH_Param
     {
-        internal GH_Param(string name, string nickname, string description, GH_ParamAccess access, object[] defaults)
+        internal GH_Param(string name, string nickname, string description, GH_ParamAccess access, params object[] defaults)
         {
             Name = name;
             NickName = nickname;
