@@ -19,6 +19,8 @@ public class RadianceDdsStepsTests
         Assert.Equal("mkdir -p Rad/output", cmds[0]);
         Assert.Equal("epw2wea \"weather/site.epw\" \"Rad/output/site.wea\"", cmds[1]);
         Assert.Equal("EDDY3D_SKY_PID=$!", cmds[IndexOf(cmds, "gendaymtx") + 1]);
+        // The sun matrix holds the direct sun alone, so the sky's diffuse part is not counted twice.
+        Assert.Contains("gendaymtx -5 0.533 -d -m 4 -O1 \"Rad/output/site.wea\" > \"Rad/output/sunM4.smx\";", cmds[IndexOf(cmds, "gendaymtx")]);
         // The standard preset, the sensor count and the unsuffixed sensor file.
         string sky = cmds[IndexOf(cmds, "rfluxmtx")];
         Assert.Contains("-y 100 -lw 6e-5 -ab 5 -ad 16384 -n 4 ", sky);

@@ -80,7 +80,7 @@ public static class RadianceDdsSteps
             // job beside the oconv builds below.
             cmds.Add("{ " +
                      $"gendaymtx -m 1 -O1 {Q(wea)} > {Q(smx)}; " +
-                     $"gendaymtx -5 0.533 -m 4 -O1 {Q(wea)} > {Q("Rad/output/sunM4.smx")}; " +
+                     $"gendaymtx -5 0.533 -d -m 4 -O1 {Q(wea)} > {Q("Rad/output/sunM4.smx")}; " +
                      $"gendaymtx -m 1 -O1 -d {Q(wea)} > {Q(smxD)}; " +
                      "} &");
             // $! holds the backgrounded group's PID only if read straight after the line that

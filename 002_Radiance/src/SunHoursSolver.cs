@@ -104,7 +104,7 @@ public static class SunHoursSolver
         // With no directions or no points, zero-filled arrays of the points' length are returned.
         if (dirs.Count == 0 || points.Count == 0)
             return new SunHoursResult { SunlitHours = hours, SunlitFraction = fraction,
-                                        DaylightHours = 0, MergedDuplicateDirections = 0, RaysTraced = 0 };
+                                        DaylightHours = 0, MergedDuplicateDirections = sunVectors.Count - dirs.Count, RaysTraced = 0 };
 
         // Ray reciprocals are prepared once per direction, not once per point.
         var dirArray = new Vec3[dirs.Count];
