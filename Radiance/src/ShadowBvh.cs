@@ -93,12 +93,12 @@ public sealed partial class ShadowBvh
         builder.Build(0, n);
 
         // Reorder the triangle data to build order once, so leaf iteration is sequential.
-        _tri = new double[n * 9];
+        _tri = new double[n * TriStride];
         for (int k = 0; k < n; k++)
         {
             // idx[k] maps a build position back to the original triangle, so leaf
             // start..start+count reads _tri directly.
-            int src = idx[k] * 9, dst = k * 9;
+            int src = idx[k] * 9, dst = k * TriStride;
             double ax = triangleVertices[src], ay = triangleVertices[src + 1], az = triangleVertices[src + 2];
             _tri[dst] = ax; _tri[dst + 1] = ay; _tri[dst + 2] = az;
             _tri[dst + 3] = triangleVertices[src + 3] - ax; _tri[dst + 4] = triangleVertices[src + 4] - ay; _tri[dst + 5] = triangleVertices[src + 5] - az;
@@ -333,40 +333,40 @@ public sealed partial class ShadowBvh
             _start[node] = start; _count[node] = count;
             _left[node] = _right[node] = -1;
 
-            double min = double.MaxValue, miy = double.MaxValue, miz = double.MaxValue;
-            double mx = double.MinValue, may = double.MinValue, maz = double.MinValue;
-            double cmx = double.MaxValue, cmy = double.MaxValue, cmz = double.MaxValue;
-            double CMX = double.MinValue, CMY = double.MinValue, CMZ = double.MinValue;
+            double minx = double.MaxValue, miny = double.MaxValue, minz = double.MaxValue;
+            double maxx = double.MinValue, maxy = double.MinValue, maxz = double.MinValue;
+            double cminx = double.MaxValue, cminy = double.MaxValue, cminz = double.MaxValue;
+            double cmaxx = double.MinValue, cmaxy = double.MinValue, cmaxz = double.MinValue;
 
             // Node bounds and centroid bounds over the node's triangles.
             for (int k = start; k < start + count; k++)
             {
                 int t = _idx[k];
-                min = Math.Min(min, _bmin[t * 3]);     mx = Math.Max(mx, _bmax[t * 3]);
-                miy = Math.Min(miy, _bmin[t * 3 + 1]); may = Math.Max(may, _bmax[t * 3 + 1]);
-                miz = Math.Min(miz, _bmin[t * 3 + 2]); maz = Math.Max(maz, _bmax[t * 3 + 2]);
-                cmx = Math.Min(cmx, _cent[t * 3]);     CMX = Math.Max(CMX, _cent[t * 3]);
-                cmy = Math.Min(cmy, _cent[t * 3 + 1]); CMY = Math.Max(CMY, _cent[t * 3 + 1]);
-                cmz = Math.Min(cmz, _cent[t * 3 + 2]); CMZ = Math.Max(CMZ, _cent[t * 3 + 2]);
+                minx = Math.Min(minx, _bmin[t * 3]);     maxx = Math.Max(maxx, _bmax[t * 3]);
+                miny = Math.Min(miny, _bmin[t * 3 + 1]); maxy = Math.Max(maxy, _bmax[t * 3 + 1]);
+                minz = Math.Min(minz, _bmin[t * 3 + 2]); maxz = Math.Max(maxz, _bmax[t * 3 + 2]);
+                cminx = Math.Min(cminx, _cent[t * 3]);     cmaxx = Math.Max(cmaxx, _cent[t * 3]);
+                cminy = Math.Min(cminy, _cent[t * 3 + 1]); cmaxy = Math.Max(cmaxy, _cent[t * 3 + 1]);
+                cminz = Math.Min(cminz, _cent[t * 3 + 2]); cmaxz = Math.Max(cmaxz, _cent[t * 3 + 2]);
             }
             int b = node * 6;
-            _nb[b] = min; _nb[b + 1] = miy; _nb[b + 2] = miz; _nb[b + 3] = mx; _nb[b + 4] = may; _nb[b + 5] = maz;
+            _nb[b] = minx; _nb[b + 1] = miny; _nb[b + 2] = minz; _nb[b + 3] = maxx; _nb[b + 4] = maxy; _nb[b + 5] = maxz;
             // Small ranges stop as leaves before any split is tried.
             if (count <= MinLeaf) return node;
 
             // Split along the axis with the widest centroid spread.
-            double ex = CMX - cmx, ey = CMY - cmy, ez = CMZ - cmz;
+            double ex = cmaxx - cminx, ey = cmaxy - cminy, ez = cmaxz - cminz;
             // Ties favor the later axis; for example, equal x and y spreads fall through to the y
             // or z comparison.
             int axis = ex > ey ? (ex > ez ? 0 : 2) : (ey > ez ? 1 : 2);
-            double splitPos = axis == 0 ? cmx : (axis == 1 ? cmy : cmz);
+            double splitPos = axis == 0 ? cminx : (axis == 1 ? cminy : cminz);
             double extent = axis == 0 ? ex : (axis == 1 ? ey : ez);
             int mid = -1;
             // Centroids spread along the axis are binned. The last argument lets SAH keep a small
             // node as a leaf when splitting costs more.
             if (extent > 1e-12)
             {
-                mid = BinnedSahSplit(start, count, axis, splitPos, extent, HalfArea(mx - min, may - miy, maz - miz), count <= MaxLeaf);
+                mid = BinnedSahSplit(start, count, axis, splitPos, extent, HalfArea(maxx - minx, maxy - miny, maxz - minz), count <= MaxLeaf);
             }
             else if (count > MaxLeaf)
             {
