@@ -52,14 +52,10 @@ public static class RadianceDdsSteps
         string reinsrcCal, string reinhartCal, bool convertEpw = true, MrtQualityParameters? quality = null,
         bool reuseSkyMatrices = false, int chunkCount = 1, IReadOnlyList<int>? sensorCounts = null)
     {
-        string pCount = procCount.ToString();
         // Zero or negative chunk counts are treated as one unsplit run.
         chunkCount = Math.Max(1, chunkCount);
         // Without given quality parameters the Standard preset is used.
         MrtQualityParameters q = quality ?? MrtQualityPresets.For(MrtQuality.Standard);
-        string n = q.AmbientDivisions.ToString();
-        string lw = q.LimitWeightFlag;
-        string ab = q.AmbientBounces.ToString();
 
         string wea = $"Rad/output/{weaName}.wea";
         string smx = $"Rad/output/{weaName}.smx";                 // sky model
@@ -112,15 +108,14 @@ public static class RadianceDdsSteps
             // must equal the line count of the chunk's sensor file.
             int chunkSensorCount = chunkCount <= 1 || sensorCounts is null || chunk >= sensorCounts.Count
                 ? sensorCount : sensorCounts[chunk];
-            var sensorArg = chunkSensorCount.ToString();
 
-            cmds.Add($"rfluxmtx -I+ -y {sensorArg} -lw {lw} -ab {ab} -ad {n} " +
-                     $"-n {pCount} - {Q("Rad/skyglowr1.rad")} -i {Q("Rad/output/scene.oct")} < {Q(sensors)} " +
+            cmds.Add($"rfluxmtx -I+ -y {chunkSensorCount} -lw {q.LimitWeightFlag} -ab {q.AmbientBounces} -ad {q.AmbientDivisions} " +
+                     $"-n {procCount} - {Q("Rad/skyglowr1.rad")} -i {Q("Rad/output/scene.oct")} < {Q(sensors)} " +
                      $"> {Q("Rad/output/dc_r1" + suffix + ".mtx")}");
-            cmds.Add($"rfluxmtx -I+ -y {sensorArg} -lw {lw} -ab 1 -ad {n} " +
-                     $"-n {pCount} - {Q("Rad/skyglowr1.rad")} -i {Q("Rad/output/sceneBlack.oct")} < {Q(sensors)} " +
+            cmds.Add($"rfluxmtx -I+ -y {chunkSensorCount} -lw {q.LimitWeightFlag} -ab 1 -ad {q.AmbientDivisions} " +
+                     $"-n {procCount} - {Q("Rad/skyglowr1.rad")} -i {Q("Rad/output/sceneBlack.oct")} < {Q(sensors)} " +
                      $"> {Q("Rad/output/dcd_r1" + suffix + ".mtx")}");
-            cmds.Add($"rcontrib -I+ -ab 1 -y {sensorArg} -n {pCount} -ad {q.SunAmbientDivisions} -lw {q.SunLimitWeightFlag} " +
+            cmds.Add($"rcontrib -I+ -ab 1 -y {chunkSensorCount} -n {procCount} -ad {q.SunAmbientDivisions} -lw {q.SunLimitWeightFlag} " +
                      $"-dc 1 -dt 0 -dj 0 " +
                      $"-faf -e MF:4 -f {Q(reinhartCal)} -b rbin -bn Nrbins -m solar " +
                      $"{Q("Rad/output/sceneBlackSuns.oct")} < {Q(sensors)} " +
